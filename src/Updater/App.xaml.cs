@@ -9,7 +9,7 @@ namespace Updater
     /// </summary>
     public partial class App
     {
-        public static readonly string BasePath = "https://edutoolsapi.example";
+        public static readonly string BasePath = Environment.GetEnvironmentVariable("EDUTOOLS_BASEPATH") ?? "https://edutoolsapi.example";
 
         /// <summary>
         /// Folder of this assembly. CodeBase is a file URI with escaped characters, so unescaping

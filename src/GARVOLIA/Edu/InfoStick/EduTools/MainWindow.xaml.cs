@@ -55,7 +55,8 @@ namespace GARVOLIA.Edu.InfoStick.EduTools
             }
 
 
-            // Only exceptions thrown while this block runs are caught, logged and reported here.
+            // Exceptions thrown while this block runs, and those the update throws later on this window's
+            // dispatcher, are logged and reported.
             try
             {
                 if (versionManager.IsUpdateNeeded())
@@ -65,6 +66,11 @@ namespace GARVOLIA.Edu.InfoStick.EduTools
                     var x = new UpdateManager();
                     x.UpdateProgressChanged += UpdateManagerOnUpdateProgressChanged;
                     x.UpdateFinished += UpdateManagerOnUpdateFinished;
+                    Dispatcher.UnhandledException += (o, args) =>
+                    {
+                        args.Handled = true;
+                        ReportUpdateFailure(args.Exception, versionManager);
+                    };
                     x.StartUpdate(uri);
                 }
                 else
@@ -75,13 +81,21 @@ namespace GARVOLIA.Edu.InfoStick.EduTools
             }
             catch (Exception exception)
             {
-                FileLogger.WriteLogToFile(exception);
-                TextBlockErrorMessage.Text = "Aktualisierung fehlgeschlagen. Weitere Informationen in der Log-Datei.";
-                // The start button appears only when IsInstallationNeeded returns false.
-                if (!versionManager.IsInstallationNeeded())
-                {
-                    ButtonStart.Visibility = Visibility.Visible;
-                }
+                ReportUpdateFailure(exception, versionManager);
+            }
+        }
+
+        /// <summary>
+        /// Logs a failed update, tells the user and offers the start button if an installation is there.
+        /// </summary>
+        private void ReportUpdateFailure(Exception exception, VersionManager versionManager)
+        {
+            FileLogger.WriteLogToFile(exception);
+            TextBlockErrorMessage.Text = "Aktualisierung fehlgeschlagen. Weitere Informationen in der Log-Datei.";
+            // The start button appears only when IsInstallationNeeded returns false.
+            if (!versionManager.IsInstallationNeeded())
+            {
+                ButtonStart.Visibility = Visibility.Visible;
             }
         }
 

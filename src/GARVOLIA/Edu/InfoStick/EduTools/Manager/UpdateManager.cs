@@ -87,8 +87,8 @@ namespace GARVOLIA.Edu.InfoStick.EduTools.Manager
                 _backgroundWorkerUnzipFile.ReportProgress((int)(((double)index / dir.Count) * 100), entry.FilenameInZip);
                 try
                 {
-                    var targetPath = "app" + "\\" + entry.FilenameInZip;
-                    if (!IsInsideFolder("app", targetPath))
+                    var targetPath = Path.Combine(_installFolder, "app", entry.FilenameInZip);
+                    if (!IsInsideFolder(Path.Combine(_installFolder, "app"), targetPath))
                     {
                         throw new Entities.Exceptions.UpdateException("Invalid entry in update package: " + entry.FilenameInZip);
                     }
@@ -126,6 +126,10 @@ namespace GARVOLIA.Edu.InfoStick.EduTools.Manager
 
         private void BackgroundWorkerUnzipFileOnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                throw new Entities.Exceptions.UpdateException("Unpacking failed.", e.Error);
+            }
             if (e.Cancelled)
             {
                 File.Delete(_pathToDownloadedFile);
