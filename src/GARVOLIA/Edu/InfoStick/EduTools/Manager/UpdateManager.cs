@@ -80,6 +80,7 @@ namespace GARVOLIA.Edu.InfoStick.EduTools.Manager
         {
             var zip = ZipStorer.Open(_pathToDownloadedFile, FileAccess.Read);
             var dir = zip.ReadCentralDir();
+            var appFolder = Path.Combine(_installFolder, "app");
             var index = 0;
             foreach (var entry in dir)
             {
@@ -87,8 +88,8 @@ namespace GARVOLIA.Edu.InfoStick.EduTools.Manager
                 _backgroundWorkerUnzipFile.ReportProgress((int)(((double)index / dir.Count) * 100), entry.FilenameInZip);
                 try
                 {
-                    var targetPath = Path.Combine(_installFolder, "app", entry.FilenameInZip);
-                    if (!IsInsideFolder(Path.Combine(_installFolder, "app"), targetPath))
+                    var targetPath = Path.Combine(appFolder, entry.FilenameInZip);
+                    if (!IsInsideFolder(appFolder, targetPath))
                     {
                         throw new Entities.Exceptions.UpdateException("Invalid entry in update package: " + entry.FilenameInZip);
                     }
