@@ -81,30 +81,36 @@ namespace GARVOLIA.Edu.InfoStick.EduTools.Manager
             var zip = ZipStorer.Open(_pathToDownloadedFile, FileAccess.Read);
             var dir = zip.ReadCentralDir();
             var appFolder = Path.Combine(_installFolder, "app");
-            var index = 0;
-            foreach (var entry in dir)
+            try
             {
-                index++;
-                _backgroundWorkerUnzipFile.ReportProgress((int)(((double)index / dir.Count) * 100), entry.FilenameInZip);
-                try
+                var index = 0;
+                foreach (var entry in dir)
                 {
-                    var targetPath = Path.Combine(appFolder, entry.FilenameInZip);
-                    if (!IsInsideFolder(appFolder, targetPath))
+                    index++;
+                    _backgroundWorkerUnzipFile.ReportProgress((int)(((double)index / dir.Count) * 100), entry.FilenameInZip);
+                    try
                     {
-                        throw new Entities.Exceptions.UpdateException("Invalid entry in update package: " + entry.FilenameInZip);
+                        var targetPath = Path.Combine(appFolder, entry.FilenameInZip);
+                        if (!IsInsideFolder(appFolder, targetPath))
+                        {
+                            throw new Entities.Exceptions.UpdateException("Invalid entry in update package: " + entry.FilenameInZip);
+                        }
+                        zip.ExtractFile(entry, targetPath);
                     }
-                    zip.ExtractFile(entry, targetPath);
-                }
-                catch (PathTooLongException)
-                {
-                    throw;
-                }
-                catch (IOException)
-                {
-                    throw;
+                    catch (PathTooLongException)
+                    {
+                        throw;
+                    }
+                    catch (IOException)
+                    {
+                        throw;
+                    }
                 }
             }
-            zip.Close();
+            finally
+            {
+                zip.Close();
+            }
         }
 
         private static bool IsInsideFolder(string baseFolder, string path)
