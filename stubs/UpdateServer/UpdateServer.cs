@@ -75,7 +75,7 @@ namespace UpdateServer
                 response.ContentType = "text/plain";
                 response.OutputStream.Write(body, 0, body.Length);
             }
-            else if (segments[0] == "packages" && package.EndsWith(".zip") && File.Exists(package))
+            else if (package != null && segments[0] == "packages" && package.EndsWith(".zip") && File.Exists(package))
             {
                 var bytes = File.ReadAllBytes(package);
                 response.ContentLength64 = bytes.Length;
