@@ -63,15 +63,15 @@ namespace GARVOLIA.Edu.InfoStick.EduTools
                 {
                     GridUpdate.Visibility = Visibility.Visible;
                     var uri = versionManager.GetUpdateUri();
-                    var x = new UpdateManager();
-                    x.UpdateProgressChanged += UpdateManagerOnUpdateProgressChanged;
-                    x.UpdateFinished += UpdateManagerOnUpdateFinished;
+                    var updateManager = new UpdateManager();
+                    updateManager.UpdateProgressChanged += UpdateManagerOnUpdateProgressChanged;
+                    updateManager.UpdateFinished += UpdateManagerOnUpdateFinished;
                     Dispatcher.UnhandledException += (o, args) =>
                     {
                         args.Handled = true;
                         ReportUpdateFailure(args.Exception, versionManager);
                     };
-                    x.StartUpdate(uri);
+                    updateManager.StartUpdate(uri);
                 }
                 else
                 {
